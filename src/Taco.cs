@@ -168,7 +168,7 @@ public class Taco : InteractableItem
                 }
                 item.DisplayLevel += numCheese;
 
-                interactingPlayer.Networkitem = item;
+                interactingPlayer.item = item;
                 // The station is removed once handed over, so nothing runs on it after this.
                 NetworkServer.Destroy(this.gameObject);
                 break;
