@@ -52,7 +52,7 @@ public class Host
         Frames(1);
     }
 
-    public static void Frames(int count)
+    static void Frames(int count)
     {
         for (int i = 0; i < count; i++)
         {
@@ -60,9 +60,6 @@ public class Host
         }
     }
 
-    /// <summary>
-    /// Runs one input line; a control stays held until the next line. False once the host quits.
-    /// </summary>
     static void Release()
     {
         if (heldControl != null)
@@ -72,6 +69,9 @@ public class Host
         }
     }
 
+    /// <summary>
+    /// Runs one input line; a control stays held until the next line. False once the host quits.
+    /// </summary>
     public bool Do(string line)
     {
         Release();

@@ -241,7 +241,8 @@ public class JobTests
     {
         host.Start("Ann", "Bob");
         Bob.item = new Item(Item.ItemID.BEEF);
-        Do(Turn(150), "e", Turn(90), "e");
+        // Thrown steeply down, it bursts within reach of both players.
+        Do(Turn(150), "e", Turn(90), "delta 0 -3000", "e");
         Assert.Equal(Item.ItemID.EMPTY, You.item.ID);
         Vector3 before = Bob.transform.position;
         Do("wait 60");
