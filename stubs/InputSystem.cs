@@ -65,7 +65,7 @@ namespace UnityEngine.InputSystem
             return char.ToUpperInvariant(control[0]) + control.Substring(1);
         }
 
-        internal void Raise(Action<CallbackContext> callbacks, CallbackContext context)
+        void Raise(Action<CallbackContext> callbacks, CallbackContext context)
         {
             try
             {
