@@ -248,7 +248,11 @@ namespace UnityEngine
                 body.velocity *= 0.9f;
                 body.angularVelocity *= 0.9f;
                 SphereCollider own = body.GetComponent<SphereCollider>();
-                foreach (SphereCollider trigger in triggers.Where(t => own != null && t != own))
+                if (own == null)
+                {
+                    continue;
+                }
+                foreach (SphereCollider trigger in triggers.Where(t => t != own))
                 {
                     bool inside = body.detectCollisions && Vector3.Distance(own.worldCenter, trigger.worldCenter) < own.radius + trigger.radius;
                     if (!inside)
