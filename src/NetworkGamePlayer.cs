@@ -210,6 +210,7 @@ public class NetworkGamePlayer : NetworkBehaviour
         if (playerControls != null)
         {
             playerControls.Player.Disable();
+            playerControls.Dispose();
         }
         Room.GamePlayers.Remove(this);
     }
@@ -613,7 +614,7 @@ public class NetworkGamePlayer : NetworkBehaviour
             return;
         }
 
-        ping = (int)NetworkClient.connectionQuality;
+        ping = (float)NetworkTime.rtt * 1000;
 
         if (!isServer && Stamina > 80)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.InputSystem;
@@ -5,7 +6,7 @@ using UnityEngine.InputSystem;
 /// <summary>
 /// The game's input actions, as the Input System generates them: map "Player".
 /// </summary>
-public class PlayerControls : IInputActionCollection2
+public class PlayerControls : IInputActionCollection2, IDisposable
 {
     public readonly PlayerActions Player = new PlayerActions();
 
@@ -44,6 +45,14 @@ public class PlayerControls : IInputActionCollection2
     public void Disable()
     {
         Player.Disable();
+    }
+
+    /// <summary>
+    /// Releases the actions: they stop, and then nothing else holds them or their callbacks.
+    /// </summary>
+    public void Dispose()
+    {
+        Disable();
     }
 
     public IEnumerator<InputAction> GetEnumerator()

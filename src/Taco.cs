@@ -156,13 +156,13 @@ public class Taco : InteractableItem
                 Item item = new Item(Item.ItemID.TACO);
 				item.DisplayLevel = 0;
 
-				// Example: LETTUCE with 2 cheese gives 1 + 0 + 2 = 3; a full taco gives 1 + 1 + 3
+				// Example: LETTUCE with 2 cheese gives 1 + 1 + 2 = 4; a full taco gives 1 + 1 + 3
 				// = 5.
-				if (CurrentStatus > Status.BEEF)
+				if (CurrentStatus >= Status.BEEF)
 				{
 					item.DisplayLevel += 1;
 				}
-                if(CurrentStatus > Status.LETTUCE)
+                if(CurrentStatus >= Status.LETTUCE)
 				{
                     item.DisplayLevel += 1;
                 }

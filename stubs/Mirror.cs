@@ -22,11 +22,12 @@ namespace Mirror
     public class ServerCallbackAttribute : Attribute {}
     public class ClientCallbackAttribute : Attribute {}
 
-    public enum ConnectionQuality { ESTIMATING, POOR, FAIR, GOOD, EXCELLENT }
-
-    public static class NetworkClient
+    public static class NetworkTime
     {
-        public static ConnectionQuality connectionQuality;
+        /// <summary>
+        /// Round trip time in seconds; 0, as server and client share this process.
+        /// </summary>
+        public static double rtt;
     }
 
     public class NetworkConnectionToClient
