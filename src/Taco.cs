@@ -17,7 +17,7 @@ public class Taco : InteractableItem
 	private Game game;
 
     /// <summary>
-    /// Runs on every client and the server when the value changes; the server guard below keeps
+    /// Runs on every client and the server when the value changes; the hook's [ServerCallback] keeps
     /// game events to one per change.
     /// </summary>
     [SyncVar(hook = nameof(HandleLevelChangeServer))]
@@ -76,7 +76,6 @@ public class Taco : InteractableItem
     [ServerCallback]
     private void HandleLevelChangeServer(Status oldLevel, Status newLevel)
     {
-        if (!NetworkServer.active) { return; }
         game.UpdateGame(new TacoEvent(TacoEvent.Type.STATUSCHAGE, lastPlayerToInteract, this));
         HandleLevelChangeClient(oldLevel, newLevel);
     }
@@ -113,7 +112,6 @@ public class Taco : InteractableItem
     [Server]
     public void UpdateCheeseAmount() 
     {
-        if (!NetworkServer.active) { Debug.LogWarning("[Server] function 'System.Void Taco::UpdateCheeseAmount()' called when server was not active"); return; }
         // Called only when status is LETTUCE, and the status becomes CHEESE at 3, so a fourth
         // portion is refused by Interact.
         numCheese = numCheese + 1; 
@@ -127,7 +125,6 @@ public class Taco : InteractableItem
     [Server]
     public override void Interact(NetworkGamePlayer interactingPlayer)
     {
-        if (!NetworkServer.active) { Debug.LogWarning("[Server] function 'System.Void Taco::Interact(NetworkGamePlayer)' called when server was not active"); return; }
         lastPlayerToInteract = interactingPlayer.PlayerNumber;
 
         switch (interactingPlayer.item.ID)

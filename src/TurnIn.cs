@@ -9,7 +9,6 @@ public class TurnIn : InteractableItem
     [Server]
     public override void Interact(NetworkGamePlayer interactingPlayer)
     {
-        if (!NetworkServer.active) { Debug.LogWarning("[Server] function 'System.Void TurnIn::Interact(NetworkGamePlayer)' called when server was not active"); return; }
         // Sends every held item, whatever its ID; lookingForID only affects the prompt.
         game.UpdateGame(new TurnInEvent(interactingPlayer.PlayerNumber, interactingPlayer.item));
 
