@@ -76,7 +76,7 @@ public class NetworkGamePlayer : NetworkBehaviour
     [SerializeField] float sensitivityX = -1.0f;
     [SerializeField] float sensitivityY = 1.0f;
     [SerializeField] Canvas nameCanvas;
-    [SyncVar(hook = nameof(HandleStaminaChange))] public float Stamina = 100;
+    [SyncVar(hook = nameof(HandleStaminaChange))] public float Stamina = MAX_STAMINA;
     public const float MAX_STAMINA = 100f;
     float punchCoolDown = 0f;
     public float MAX_STAMINA_WIDTH;
@@ -646,7 +646,6 @@ public class NetworkGamePlayer : NetworkBehaviour
         GameObject objHit = hit.transform.gameObject;
         if (objHit.name.StartsWith("Lettuce"))
         {
-            Lettuce lettuce = objHit.GetComponentInParent<Lettuce>();
             if (item.ID != Item.ItemID.KITCHEN_KNIFE)
             {
                 ThirdPersonAnimator.SetTrigger("Punch");
