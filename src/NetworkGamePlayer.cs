@@ -1076,16 +1076,16 @@ public class NetworkGamePlayer : NetworkBehaviour
     public void HandleStaminaChange(float oldStam, float newStam)
     {
         RectTransform rt = staminaBar.GetComponent<RectTransform>();
-        Image i = staminaBar.GetComponent<Image>();
+        Image image = staminaBar.GetComponent<Image>();
         if (Stamina >= 0)
         {
             rt.sizeDelta = new Vector2(((Stamina / MAX_STAMINA) * MAX_STAMINA_WIDTH), rt.sizeDelta.y);
-            i.color = new Color(1 - (Stamina / MAX_STAMINA), (Stamina / MAX_STAMINA), 0);
+            image.color = new Color(1 - (Stamina / MAX_STAMINA), (Stamina / MAX_STAMINA), 0);
         }
         else
         {
             rt.sizeDelta = new Vector2(0, rt.sizeDelta.y);
-            i.color = new Color(1, 0, 0);
+            image.color = new Color(1, 0, 0);
         }
     }
 

@@ -8,10 +8,10 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job of ../shared/jobs.md, driven through the start's kitchen and controls, then the
-/// rules that the jobs rest on.
+/// One test for each thing the game lets a player do, driven through the start's kitchen and
+/// controls, then the rules that these rest on.
 /// </summary>
-public class JobTests
+public class GameTests
 {
     readonly Host host = new Host();
 
