@@ -470,8 +470,7 @@ public class NetworkGamePlayer : NetworkBehaviour
             }
         }
 
-        float previousXRotation = headXRotation;
-        float rotationChange = Mathf.DeltaAngle(previousXRotation, xRotation);
+        float rotationChange = Mathf.DeltaAngle(headXRotation, xRotation);
 
         var mainPosition = playerCamera.transform.position;
         var mainForward = playerCamera.transform.forward;
